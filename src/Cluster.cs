@@ -3,13 +3,9 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-public class Cluster
+public partial class Cluster
 {
 	public GameObject go;
-	public int Triangles;
-	public int Cells;
-
-	public List<MaterialBuffery> MaterialBuffers;
 	/// <summary>
 	/// Both lists start empty rather than null, so callers can add straight away; Cells keeps its
 	/// default of 0.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using System;
 using System.IO;
 using System.Collections.Generic;
@@ -9,7 +8,7 @@ using System.Collections.Generic;
 /// Groups the tiles of one ClusterSize x ClusterSize block of grid cells so they share one set of
 /// meshes, one per material.
 /// </summary>
-public class Cluster
+public partial class Cluster
 {
   /// <summary>
   /// Number of tiles of this block that are currently built. DeleteTile destroys all of the block's
@@ -43,8 +42,8 @@ public class WorldGenerator : MonoBehaviour
  /// <summary>
  /// Frame-time samples. Update fills them as a ring of 80 entries.
  /// </summary>
- public Vector3[] GraphValues = new Vector3[51];
- public string[] GraphString = new string[51]; 
+ public Vector3[] GraphValues = new Vector3[81];
+ public string[] GraphString = new string[81]; 
  /// <summary>
  /// 0 builds the world from the template and writes the cache. 2 skips both generating and loading.
  /// Any other value reads the cache file.
@@ -2356,7 +2355,7 @@ GameObject MainCamera;
 
     // The file goes under the project's Resources/Maps folder so that LoadWorld can later read it
     // as a TextAsset of the same name.
-    System.IO.StreamWriter file=new System.IO.StreamWriter(Application.dataPath+"\\Resources\\Maps\\"+Templates[0].name+".txt");
+    System.IO.StreamWriter file=new System.IO.StreamWriter(Application.dataPath+"/Resources/Maps/"+Templates[0].name+".txt");
 
     file.WriteLine(SizeX);
     file.WriteLine(SizeY);
@@ -3477,7 +3476,8 @@ if (Frames<3) steps=500;
       GraphValues[GraphValueCount].x=duration;
       GraphValueCount++;
       GraphValues[GraphValueCount].x=0;
-      // The counter wraps at 80, before the 51-entry GraphValues and GraphString arrays run out.
+      // The counter wraps at 80. GraphValues is written at index 80 before the wrap and
+      // GraphString at GraphValueCount+1, so both arrays hold 81 entries.
       if (GraphValueCount>=80)
       {
         GraphValueCount=0;
