@@ -140,8 +140,8 @@ GameObject MainCamera;
   /// </summary>
   private void CreateRandomWorld()
   {
-    // Reallocated at SizeX x SizeY, unlike the 130-sized Cells and Rot arrays.
-    grid=new int[SizeX,SizeY];
+    // Reallocated with the same two-cell margin as the 130-sized Cells and Rot arrays.
+    grid=new int[SizeX+2,SizeY+2];
     for (int x=0;x<SizeX;x++)
     for (int y=0;y<SizeY;y++)
     {
@@ -237,6 +237,7 @@ GameObject MainCamera;
       }
       if (grid[x,y]==60)
       if (grid[x+1,y]==1)
+      if (x>1)
       {
         Cells[x,y]=1530+UnityEngine.Random.Range(0,cw);
         Cells[x-1,y]=1540+UnityEngine.Random.Range(0,cw);
@@ -263,6 +264,7 @@ GameObject MainCamera;
       }
       if (grid[x,y]==60)
       if (grid[x,y+1]==1)
+      if (y>1)
       {
         Cells[x,y]=1530+UnityEngine.Random.Range(0,cw);
         Cells[x,y-1]=1540+UnityEngine.Random.Range(0,cw);
@@ -281,6 +283,7 @@ GameObject MainCamera;
       if (grid[x,y]==60)
       if (grid[x-1,y]==1)
       if (grid[x,y+1]==1)
+      if (y>1)
       {
         Cells[x,y]=1570;
         Rot[x,y]=2;
@@ -309,6 +312,7 @@ GameObject MainCamera;
       if (grid[x,y]==60)
       if (grid[x+1,y]==1)
       if (grid[x,y-1]==1)
+      if (x>1)
       {
         Cells[x,y]=1570;
         Rot[x,y]=0;
@@ -328,6 +332,8 @@ GameObject MainCamera;
       if (grid[x,y]==60)
       if (grid[x+1,y]==1)
       if (grid[x,y+1]==1)
+      if (x>1)
+      if (y>1)
       {
         Cells[x,y]=1570;
         Rot[x,y]=1;
@@ -2868,20 +2874,21 @@ GameObject MainCamera;
         if (Line!=null)
         {
           // Fields are separated by semicolons. A "poly" line needs 22 fields and a "roadpoint"
-          // line 8. Other line types are ignored. float.Parse uses the current culture.
+          // line 8. Other line types are ignored. Numbers use a dot as the decimal separator.
           string[] entries = Line.Split(';');
+          IFormatProvider Invariant=System.Globalization.CultureInfo.InvariantCulture;
           if (entries[0]=="poly")
           {
             CellSource[CellIndex].Polys.Add(new PolySimple(
              int.Parse(entries[1]),
-             new Vector3(float.Parse(entries[2]),float.Parse(entries[3]),float.Parse(entries[4])),
-             new Vector3(float.Parse(entries[5]),float.Parse(entries[6]),float.Parse(entries[7])),
-             new Vector3(float.Parse(entries[8]),float.Parse(entries[9]),float.Parse(entries[10])),
-             new Vector3(float.Parse(entries[11]),float.Parse(entries[12]),float.Parse(entries[13])),
-             new Vector2(float.Parse(entries[14]),float.Parse(entries[15])),
-             new Vector2(float.Parse(entries[16]),float.Parse(entries[17])),
-             new Vector2(float.Parse(entries[18]),float.Parse(entries[19])),
-             new Vector2(float.Parse(entries[20]),float.Parse(entries[21])),
+             new Vector3(float.Parse(entries[2],Invariant),float.Parse(entries[3],Invariant),float.Parse(entries[4],Invariant)),
+             new Vector3(float.Parse(entries[5],Invariant),float.Parse(entries[6],Invariant),float.Parse(entries[7],Invariant)),
+             new Vector3(float.Parse(entries[8],Invariant),float.Parse(entries[9],Invariant),float.Parse(entries[10],Invariant)),
+             new Vector3(float.Parse(entries[11],Invariant),float.Parse(entries[12],Invariant),float.Parse(entries[13],Invariant)),
+             new Vector2(float.Parse(entries[14],Invariant),float.Parse(entries[15],Invariant)),
+             new Vector2(float.Parse(entries[16],Invariant),float.Parse(entries[17],Invariant)),
+             new Vector2(float.Parse(entries[18],Invariant),float.Parse(entries[19],Invariant)),
+             new Vector2(float.Parse(entries[20],Invariant),float.Parse(entries[21],Invariant)),
              0,1,1,1,1
             ));
           }
@@ -2889,8 +2896,8 @@ GameObject MainCamera;
           {
             CellSource[CellIndex].CellTracks.Add(new RoadPoint(
              int.Parse(entries[1]),
-             new Vector3(float.Parse(entries[2]),float.Parse(entries[3]),float.Parse(entries[4])),
-             new Vector3(float.Parse(entries[5]),float.Parse(entries[6]),float.Parse(entries[7]))
+             new Vector3(float.Parse(entries[2],Invariant),float.Parse(entries[3],Invariant),float.Parse(entries[4],Invariant)),
+             new Vector3(float.Parse(entries[5],Invariant),float.Parse(entries[6],Invariant),float.Parse(entries[7],Invariant))
             ));
           }
         }
@@ -3388,7 +3395,6 @@ if (Frames<3) steps=500;
 
         // The queue is worked from the front, so cells are built in the order they were queued.
         CellsToAdd.RemoveAt(0);
-        i=0;
         GraphString[GraphValueCount+1]+="+\n";
 
         if (CellsToAdd.Count==0) break;

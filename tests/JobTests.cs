@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -67,6 +68,10 @@ public class JobTests
   public void ParsesPolyAndRoadpointLinesOfACellFile()
   {
     using TownFixture town=new TownFixture();
+    CultureInfo comma=(CultureInfo)CultureInfo.InvariantCulture.Clone();
+    comma.NumberFormat.NumberDecimalSeparator=",";
+    comma.NumberFormat.NumberGroupSeparator=".";
+    CultureInfo.CurrentCulture=comma;
     town.Cell(1234,"poly;5;0;0.25;0;0;0;1;1;0;1;1;0;0;0.5;0.75;0;1;1;1;1;0","light;1;2;3","roadpoint;2;0.5;0;0;0.5;0;1");
     town.Cache((3,3,1,1234,0));
     town.Start(1);
@@ -226,7 +231,7 @@ public class JobTests
     Assert.Equal(20,g.GraphValues[5].x);
     Assert.Equal(0,g.GraphValues[6].x);
     town.Look(40.5f,10.5f);
-    town.Frames(2,0.02f);
+    town.Frames(20,0.02f);
     Assert.NotNull(GameObject.Find("Collider_40_10"));
     Assert.Equal("",town.Errors.ToString());
   }

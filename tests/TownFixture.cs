@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -23,6 +24,7 @@ sealed class TownFixture : IDisposable
   readonly string Previous=Directory.GetCurrentDirectory();
   readonly TextWriter Out=Console.Out;
   readonly TextWriter Err=Console.Error;
+  readonly CultureInfo Culture=CultureInfo.CurrentCulture;
 
   public TownFixture(bool player=true,bool traffic=true)
   {
@@ -146,6 +148,7 @@ sealed class TownFixture : IDisposable
     Console.SetOut(Out);
     Console.SetError(Err);
     Directory.SetCurrentDirectory(Previous);
+    CultureInfo.CurrentCulture=Culture;
     Directory.Delete(Root,true);
   }
 }
