@@ -2865,6 +2865,7 @@ GameObject MainCamera;
     // zero tracks for it.
     if (CellIndex==0) return;
     System.IO.StringReader Reader = new System.IO.StringReader( dataFile.text );
+    IFormatProvider Invariant=System.Globalization.CultureInfo.InvariantCulture;
 
     using(Reader) 
     {
@@ -2876,7 +2877,6 @@ GameObject MainCamera;
           // Fields are separated by semicolons. A "poly" line needs 22 fields and a "roadpoint"
           // line 8. Other line types are ignored. Numbers use a dot as the decimal separator.
           string[] entries = Line.Split(';');
-          IFormatProvider Invariant=System.Globalization.CultureInfo.InvariantCulture;
           if (entries[0]=="poly")
           {
             CellSource[CellIndex].Polys.Add(new PolySimple(
