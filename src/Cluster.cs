@@ -3,9 +3,25 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-public partial class Cluster
+/// <summary>
+/// Groups the tiles of one ClusterSize x ClusterSize block of grid cells so they share one set of
+/// meshes, one per material.
+/// </summary>
+public class Cluster
 {
 	public GameObject go;
+	public int Triangles;
+	/// <summary>
+	/// Number of tiles of this block that are currently built. DeleteTile destroys all of the block's
+	/// meshes when this drops to zero.
+	/// </summary>
+	public int Cells;
+
+	/// <summary>
+	/// Holds at most one buffer per material index. ProcessTile looks for an existing entry before it
+	/// adds a new one.
+	/// </summary>
+	public List<MaterialBuffery> MaterialBuffers;
 	/// <summary>
 	/// Both lists start empty rather than null, so callers can add straight away; Cells keeps its
 	/// default of 0.

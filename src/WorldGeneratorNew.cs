@@ -5,26 +5,6 @@ using System.Collections.Generic;
 
 
 /// <summary>
-/// Groups the tiles of one ClusterSize x ClusterSize block of grid cells so they share one set of
-/// meshes, one per material.
-/// </summary>
-public partial class Cluster
-{
-  /// <summary>
-  /// Number of tiles of this block that are currently built. DeleteTile destroys all of the block's
-  /// meshes when this drops to zero.
-  /// </summary>
-  public int Cells;
-  public int Triangles;
-  /// <summary>
-  /// Holds at most one buffer per material index. ProcessTile looks for an existing entry before it
-  /// adds a new one.
-  /// </summary>
-  public List <MaterialBuffery> MaterialBuffers  = new List<MaterialBuffery>();
-};
-
-
-/// <summary>
 /// Builds the town grid from a template image or a cached map file. It then streams nearby tiles in
 /// and out around the main camera and draws the full map and the minimap.
 /// </summary>
