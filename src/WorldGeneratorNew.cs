@@ -140,8 +140,6 @@ GameObject MainCamera;
       for (int w=0;w<Templates[0].width;w++)
       for (int h=0;h<Templates[0].height;h++)
       {
-       int X=w;
-       int Y=h;
        Color c= Templates[0].GetPixel(w, h);
        int cr=(int)(c.r*255);
        int cg=(int)(c.g*255);
@@ -151,28 +149,27 @@ GameObject MainCamera;
        int W= 65536*cr+256*cg+cb;
        if (w==0&&h==0) Debug.LogError("Color of pixel is "+c.ToString()+" "+cg+" W="+W);
 
-       if (W==12829635)  grid[X,Y]=1; 
-       if (W==12829635)  grid[X,Y]=1; 
-       if (W==16744448)  grid[X,Y]=130; 
-       if (W==15539236)  grid[X,Y]=60; 
-       if (W==65280)  grid[X,Y]=8; 
-       if (W==15721648)  grid[X,Y]=14; 
-       if (W==255)  grid[X,Y]=140; 
-       if (W==16020859)  grid[X,Y]=149; 
-       if (W==10701220)  grid[X,Y]=80;
-       if (W==16756425)  grid[X,Y]=85;
-       if (W==41704)  grid[X,Y]=87;
-       if (W==8355711)  grid[X,Y]=90;
-       if (W==2273612)  grid[X,Y]=92; 
-       if (W==10983640)  grid[X,Y]=110; 
-       if (W==6323736)  grid[X,Y]=150;
-       if (W==14416389)  grid[X,Y]=152; 
-       if (W==6378140)  grid[X,Y]=153;
-       if (W==6583931)  grid[X,Y]=160;
-       if (W==15389314)  grid[X,Y]=170; 
-       if (W==4138779)  grid[X,Y]=171; 
-       if (W==735000)  grid[X,Y]=172; 
-       if (W==0)  grid[X,Y]=179; 
+       if (W==12829635)  grid[w,h]=1; 
+       if (W==16744448)  grid[w,h]=130; 
+       if (W==15539236)  grid[w,h]=60; 
+       if (W==65280)  grid[w,h]=8; 
+       if (W==15721648)  grid[w,h]=14; 
+       if (W==255)  grid[w,h]=140; 
+       if (W==16020859)  grid[w,h]=149; 
+       if (W==10701220)  grid[w,h]=80;
+       if (W==16756425)  grid[w,h]=85;
+       if (W==41704)  grid[w,h]=87;
+       if (W==8355711)  grid[w,h]=90;
+       if (W==2273612)  grid[w,h]=92; 
+       if (W==10983640)  grid[w,h]=110; 
+       if (W==6323736)  grid[w,h]=150;
+       if (W==14416389)  grid[w,h]=152; 
+       if (W==6378140)  grid[w,h]=153;
+       if (W==6583931)  grid[w,h]=160;
+       if (W==15389314)  grid[w,h]=170; 
+       if (W==4138779)  grid[w,h]=171; 
+       if (W==735000)  grid[w,h]=172; 
+       if (W==0)  grid[w,h]=179; 
       }
     }    
     
@@ -2381,9 +2378,9 @@ GameObject MainCamera;
     for (int x=0;x<SizeX;x++) 
     for (int y=0;y<SizeY;y++) 
     {
-     grid[x,y]=int.Parse(binaryReader.ReadLine()); ;
-     Cells[x,y]=int.Parse(binaryReader.ReadLine()); ;
-     Rot[x,y]=int.Parse(binaryReader.ReadLine()); ;
+     grid[x,y]=int.Parse(binaryReader.ReadLine());
+     Cells[x,y]=int.Parse(binaryReader.ReadLine());
+     Rot[x,y]=int.Parse(binaryReader.ReadLine());
     }
 
     binaryReader.Close();
@@ -2811,14 +2808,12 @@ GameObject MainCamera;
   static float GetHeight(Vector3 P,Vector3 p,int HeightMode,float f0,float f1)
   {
     if (p.y==-1.11f) return -50;
-    float h=P.y+p.y;
-    return h;
+    return P.y+p.y;
   }
 
   static Vector3 TransformCoord(int Mode,Vector3 source)
   { 
-    Vector3 V=source;
-    return V;
+    return source;
   }
 
 
@@ -2838,7 +2833,7 @@ GameObject MainCamera;
 
     // The id is padded to four digits. For example, id 7 loads Cells/Cell0007 and 8010 loads
     // Cells/Cell8010.
-    String TextFileName="Cells/"+"Cell"+CellIndex.ToString("0000");
+    String TextFileName="Cells/Cell"+CellIndex.ToString("0000");
     TextAsset dataFile  = Resources.Load(TextFileName,typeof(TextAsset)) as TextAsset;       
     
     // Id 0 gets an empty source object. This keeps CellSource[0] non-null, so ProcessRoad finds
@@ -2907,7 +2902,7 @@ GameObject MainCamera;
     int cx=x/ClusterSize;
     int cz=z/ClusterSize;
     Clusters[cx,cz].Cells++;
-    Frame[x,z]=((int)(Time.timeSinceLevelLoad));
+    Frame[x,z]=(int)Time.timeSinceLevelLoad;
 
     // World position of the cluster's corner. Collider vertices are stored relative to it, because
     // the collider object is placed there.
@@ -3130,7 +3125,7 @@ GameObject MainCamera;
      // stays the same.
      C.transform.parent=null;
      C.isStatic=true;
-     MeshCollider mC=C.AddComponent<MeshCollider>() as MeshCollider;
+     MeshCollider mC=C.AddComponent<MeshCollider>();
      Mesh mesh=new Mesh();
      mesh.vertices=vectorlist.ToArray();
      mesh.triangles=triangleslist.ToArray();
@@ -3306,8 +3301,7 @@ GameObject MainCamera;
       }
       for (int i=0;i<BuffersToUpdate.Count;i++)
       {
-	    Vector3 Pvector=BuffersToUpdate[i].Position;
-	    Vector3 ScreenPoint = Camera.main.WorldToScreenPoint(Pvector);
+	    Vector3 ScreenPoint = Camera.main.WorldToScreenPoint(BuffersToUpdate[i].Position);
 	    BuffersToUpdate[i].screenPoint=ScreenPoint; 
 	    // A buffer whose position is on screen and in front of the camera is uploaded first. If
 	    // none is visible, the first one in the list is used.
