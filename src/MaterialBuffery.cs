@@ -46,10 +46,10 @@ public class MaterialBuffery
   /// <summary>
   /// Sets the material table's entry for this index.
   /// </summary>
-  public MaterialBuffery(int index,int makeColliders,int x,string materialPath) : this(index)
+  public MaterialBuffery(int index,int makeColliders,int ground,string materialPath) : this(index)
   {
     MakeColliders[index]=makeColliders;
-    Ground[index]=x;
+    Ground[index]=ground;
     Materials[index]=Resources.Load(materialPath,typeof(Material)) as Material;
   }
 

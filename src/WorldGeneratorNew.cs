@@ -2367,23 +2367,23 @@ GameObject MainCamera;
     string TextFileName="Maps/"+Templates[0].name;
     TextAsset dataFile  = Resources.Load(TextFileName,typeof(TextAsset)) as TextAsset;       
   
-    System.IO.StringReader binaryReader = new System.IO.StringReader( dataFile.text );
+    System.IO.StringReader Reader = new System.IO.StringReader( dataFile.text );
     // The stored size replaces SizeX and SizeY. Any size above 128 would overrun the 130-sized
     // arrays and the clusters sized for 26 per axis.
-    SizeX = int.Parse(binaryReader.ReadLine());
-    SizeY = int.Parse(binaryReader.ReadLine());
+    SizeX = int.Parse(Reader.ReadLine());
+    SizeY = int.Parse(Reader.ReadLine());
     Debug.Log(SizeX);
     Debug.Log(SizeY);
 
     for (int x=0;x<SizeX;x++) 
     for (int y=0;y<SizeY;y++) 
     {
-     grid[x,y]=int.Parse(binaryReader.ReadLine());
-     Cells[x,y]=int.Parse(binaryReader.ReadLine());
-     Rot[x,y]=int.Parse(binaryReader.ReadLine());
+     grid[x,y]=int.Parse(Reader.ReadLine());
+     Cells[x,y]=int.Parse(Reader.ReadLine());
+     Rot[x,y]=int.Parse(Reader.ReadLine());
     }
 
-    binaryReader.Close();
+    Reader.Close();
 
 	  Debug.Log("LoadWorld Time After "+System.DateTime.Now.Second.ToString()+"s "+System.DateTime.Now.Millisecond.ToString()+"ms");
   }
