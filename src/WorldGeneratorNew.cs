@@ -3425,8 +3425,8 @@ if (Frames<3) steps=500;
       float dd1=(CellX-KX)/(float)(image.width);
       float dd2=(CellX+KX)/(float)(image.width);
       // Simplifies to (CellZ-20)/height. It is a texture coordinate that starts at the bottom.
-      float dd3=1-((float)(image.height-(CellZ-KX))/(float)(image.height));
-      float dd4=1-((float)(image.height-(CellZ+KX))/(float)(image.height));
+      float dd3=1-((float)(image.height-(CellZ-KX))/image.height);
+      float dd4=1-((float)(image.height-(CellZ+KX))/image.height);
       GUI.color=Color.white;
       float width=Screen.height*0.25f;
       if (SteeringControl==3)
